@@ -1,0 +1,52 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Rhino.Geometry;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GhostBat.Tests
+{
+    /// <summary>The host's part, as in example/: inputs on, solve, outputs and messages off.</summary>
+    static class Host
+    {
+        /// <summary>Puts each input on the component (null leaves it empty, a list is a list), solves, returns it.</summary>
+        public static T Solve<T>(T component, params object[] inputs) where T : GH_Component
+        {
+            for (int i = 0; i < inputs.Length; i++)
+            {
+                var input = component.Params.Input[i];
+                input.ClearData();
+                if (inputs[i] is IList list)
+                    input.AddVolatileDataList(new GH_Path(0), list);
+                else if (inputs[i] != null)
+                    input.AddVolatileData(new GH_Path(0), 0, inputs[i]);
+            }
+            component.ExpireSolution(true);
+            return component;
+        }
+
+        /// <summary>A flat mesh of nx x ny unit quads at z=0, as Grasshopper's Mesh Plane gives.</summary>
+        public static Mesh Grid(int nx, int ny)
+        {
+            var mesh = new Mesh();
+            for (int y = 0; y <= ny; y++)
+                for (int x = 0; x <= nx; x++)
+                    mesh.Vertices.Add(x, y, 0);
+            for (int y = 0; y < ny; y++)
+                for (int x = 0; x < nx; x++)
+                    mesh.Faces.AddFace(y * (nx + 1) + x, y * (nx + 1) + x + 1, (y + 1) * (nx + 1) + x + 1, (y + 1) * (nx + 1) + x);
+            return mesh;
+        }
+
+        public static List<T> Output<T>(this GH_Component component, int index) =>
+            component.Params.Output[index].VolatileData.AllData(true).Select(goo => (T)goo.ScriptVariable()).ToList();
+
+        public static string Error(this GH_ActiveObject obj) => string.Join(" ", obj.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+
+        public static string Warning(this GH_ActiveObject obj) => string.Join(" ", obj.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+    }
+}
