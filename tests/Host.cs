@@ -1,6 +1,9 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;
@@ -13,6 +16,8 @@ namespace GhostBat.Tests
     /// <summary>The host's part, as in example/: inputs on, solve, outputs and messages off.</summary>
     static class Host
     {
+        public static string Data(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+
         /// <summary>Puts each input on the component (null leaves it empty, a list is a list), solves, returns it.</summary>
         public static T Solve<T>(T component, params object[] inputs) where T : GH_Component
         {
@@ -48,5 +53,32 @@ namespace GhostBat.Tests
         public static string Error(this GH_ActiveObject obj) => string.Join(" ", obj.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 
         public static string Warning(this GH_ActiveObject obj) => string.Join(" ", obj.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+
+        /// <summary>Clicks the parameter's context menu item and answers the file dialog it opens with the path.</summary>
+        public static void SelectFile(GH_ActiveObject parameter, string menuItem, string path)
+        {
+            bool answered = false;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault();
+                var fileName = dialog == null ? null : Controls(dialog).OfType<ComboBox>().SingleOrDefault(box => box.Focused);
+                if (fileName == null)
+                    return;
+                timer.Stop();
+                fileName.Text = path;
+                Controls(dialog).OfType<Button>().Single(button => button.Text == "Open").PerformClick();
+                answered = true;
+            };
+            timer.Start();
+            var menu = new ContextMenuStrip();
+            parameter.AppendAdditionalMenuItems(menu);
+            menu.Items.Cast<ToolStripItem>().Single(item => item.Text == menuItem).PerformClick();
+            timer.Dispose();
+            Assert.True(answered, "no file dialog opened");
+        }
+
+        private static IEnumerable<Control> Controls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
     }
 }
