@@ -27,6 +27,7 @@ public static class PCMParserHelper
 			int byteRate = reader.ReadInt32();
 			short blockAlign = reader.ReadInt16();
 			int bitDepth = reader.ReadInt16(); // Bits per sample
+			reader.BaseStream.Position += subChunk1Size - 16; // Skip the rest of a longer fmt subchunk
 
 			// Locate the 'data' chunk
 			string dataChunkHeader = "";

@@ -22,13 +22,14 @@ namespace GhostBat.Helpers
                 if (new string(reader.ReadChars(4)) != "fmt ")
                     throw new Exception("Invalid WAV file format.");
 
-                reader.ReadInt32(); // Subchunk1 size
+                int subChunk1Size = reader.ReadInt32(); // Subchunk1 size
                 reader.ReadInt16(); // Audio format
                 int numChannels = reader.ReadInt16();
                 int sampleRate = reader.ReadInt32();
                 reader.ReadInt32(); // Byte rate
                 reader.ReadInt16(); // Block align
                 int bitDepth = reader.ReadInt16();
+                reader.BaseStream.Position += subChunk1Size - 16; // Skip the rest of a longer fmt subchunk
 
                 // Locate the 'data' chunk
                 string dataChunkHeader = "";
