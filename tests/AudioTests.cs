@@ -40,14 +40,17 @@ namespace GhostBat.Tests
             return size;
         }
 
-        static string WriteWav(double seconds)
+        /// <summary>A 16-bit WAV at 44100 Hz of a 440 Hz sine at full scale.</summary>
+        static string WriteSineWav(double seconds)
         {
             var path = Path.Combine(Path.GetTempPath(), "ghostbat-sine.wav");
             using (var writer = new WaveFileWriter(path, new WaveFormat(44100, 16, 1)))
                 for (int i = 0; i < seconds * 44100; i++)
-                    writer.WriteSample((float)Math.Sin(2 * Math.PI * 440 * i / 44100));
+                    writer.WriteSample((float)Sine(i));
             return path;
         }
+
+        static double Sine(int sample) => Math.Sin(2 * Math.PI * 440 * sample / 44100);
 
         [Fact]
         public void MP3SamplerGivesTheTonesOfBothChannels()
@@ -100,17 +103,73 @@ namespace GhostBat.Tests
         [Fact]
         public void PlaySegmentStopsByItselfAfterItsDuration()
         {
-            var wav = WriteWav(3);
+            var wav = WriteSineWav(3);
             var device = Device();
             new CoreAudioPlayer().PlaySegment(wav, 1, 0.2);
             Assert.InRange(PlayedWhenSettled(device), 1, 44100 * 4);
         }
 
         [Fact]
+        public void AudioTimeSegmentGivesTheSamplesOfAFractionalSpan()
+        {
+            var wav = WriteSineWav(1);
+            var segment = Solve(new AudioTimeSegment(), wav, 0.25, 0.75);
+            var left = segment.Output<double>(0);
+            Assert.Equal(22050, left.Count);
+            Assert.Equal(Sine(11025 + 3), left[3], 3);
+            Assert.Equal(22050, segment.Output<double>(1).Count);
+
+            Assert.Equal("End time must be greater than start time.", Solve(new AudioTimeSegment(), wav, 0.5, 0.5).Error());
+        }
+
+        [Fact]
+        public void ParseMP3FileGivesBothChannelsOfTheStereoFile()
+        {
+            var mp3 = MP3ParserHelper.ParseMP3File(Tone);
+            var decoded = CoreAudioInteropHelper.ExtractSamples(Tone, 0, -1);
+            Assert.Equal((44100, 2), (mp3.SampleRate, mp3.NumChannels));
+            Assert.Equal(decoded.LeftChannel, mp3.LeftChannel.Select(s => (double)s));
+            Assert.Equal(decoded.RightChannel, mp3.RightChannel.Select(s => (double)s));
+        }
+
+        [Fact]
+        public void WavAndPcmParsersReadTheWavFile()
+        {
+            var path = WriteWav("ghostbat-stereo.wav", 22050, 2, 16384, -8192, 8192, -16384);
+
+            var wav = WavParserHelper.ParseWavFile(path);
+            Assert.Equal((22050, 2, 16), (wav.SampleRate, wav.NumChannels, wav.BitDepth));
+            Assert.Equal(new[] { 0.5, 0.25 }, wav.LeftChannel);
+            Assert.Equal(new[] { -0.25, -0.5 }, wav.RightChannel);
+
+            var pcm = PCMParserHelper.ParsePCMFromWav(path);
+            Assert.Equal((22050, 2, 16), (pcm.SampleRate, pcm.NumChannels, pcm.BitDepth));
+            Assert.Equal(new[] { 0.5, -0.25, 0.25, -0.5 }, pcm.Samples);
+        }
+
+        [Fact]
+        public void DecodeAudioToWavWritesTheMP3sSamples()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "ghostbat-decoded.wav");
+            AudioDecoder.DecodeAudioToWav(Tone, path);
+            var wav = WavParserHelper.ParseWavFile(path);
+            var decoded = CoreAudioInteropHelper.ExtractSamples(Tone, 0, -1);
+            Assert.Equal((44100, 2), (wav.SampleRate, wav.NumChannels));
+            Assert.Equal(decoded.LeftChannel.Count, wav.LeftChannel.Count);
+            for (int i = 0; i < wav.LeftChannel.Count; i++)
+            {
+                Assert.Equal(decoded.LeftChannel[i], wav.LeftChannel[i], 1.0 / 8192);
+                Assert.Equal(decoded.RightChannel[i], wav.RightChannel[i], 1.0 / 8192);
+            }
+
+            Assert.Throws<ArgumentException>(() => AudioDecoder.DecodeAudioToWav(Tone, ""));
+        }
+
+        [Fact]
         public void ValidateMP3TellsAnMP3FromOtherFiles()
         {
             Assert.True(MP3ParserHelper.ValidateMP3(Tone));
-            Assert.False(MP3ParserHelper.ValidateMP3(WriteWav(0.1)));
+            Assert.False(MP3ParserHelper.ValidateMP3(WriteSineWav(0.1)));
             Assert.False(MP3ParserHelper.ValidateMP3("missing.mp3"));
         }
     }

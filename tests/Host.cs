@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
+using NAudio.Wave;
 using Rhino.Geometry;
 using Xunit;
 
@@ -17,6 +18,15 @@ namespace GhostBat.Tests
     static class Host
     {
         public static string Data(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+
+        /// <summary>Writes a 16-bit WAV of the given interleaved samples in the temp folder.</summary>
+        public static string WriteWav(string name, int sampleRate, int channels, params short[] samples)
+        {
+            var path = Path.Combine(Path.GetTempPath(), name);
+            using (var writer = new WaveFileWriter(path, new WaveFormat(sampleRate, 16, channels)))
+                writer.WriteSamples(samples, 0, samples.Length);
+            return path;
+        }
 
         /// <summary>Puts each input on the component (null leaves it empty, a list is a list), solves, returns it.</summary>
         public static T Solve<T>(T component, params object[] inputs) where T : GH_Component

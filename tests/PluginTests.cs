@@ -1,8 +1,11 @@
 using System.IO;
 using System.Linq;
 using GhostBat.Components;
+using GhostBat.Helpers;
 using GhostBat.Parameters;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
 using Xunit;
 using static GhostBat.Tests.Host;
 
@@ -31,8 +34,7 @@ namespace GhostBat.Tests
         [Fact]
         public void AudioFileParametersTakeAFileChosenInTheDialogOfTheirType()
         {
-            var wavPath = Path.Combine(Path.GetTempPath(), "ghostbat-chosen.wav");
-            File.WriteAllBytes(wavPath, new byte[44]);
+            var wavPath = WriteWav("ghostbat-chosen.wav", 44100, 1);
 
             var wav = new GH_WAVFile();
             SelectFile(wav, "Select Audio File...", wavPath);
@@ -48,6 +50,21 @@ namespace GhostBat.Tests
             File.WriteAllBytes(mp3Path, new byte[4]);
             SelectFile(mp3, "Select Audio File...", mp3Path);
             Assert.Equal(mp3Path, mp3.VolatileData.AllData(true).Single().ToString());
+        }
+
+        [Fact]
+        public void PcmParameterReadsTheWavChosenInTheDialog()
+        {
+            var pcm = new GH_PCMRawData();
+            SelectFile(pcm, "Select PCM File...", WriteWav("ghostbat-pcm.wav", 8000, 1, 16384, -8192));
+            var data = (PCMRawData)((GH_ObjectWrapper)pcm.VolatileData.AllData(true).Single()).Value;
+            Assert.Equal((8000, 1, 16), (data.SampleRate, data.NumChannels, data.BitDepth));
+            Assert.Equal(new[] { 0.5, -0.25 }, data.Samples);
+            Assert.Empty(pcm.Error());
+
+            pcm.AddVolatileData(new GH_Path(0), 0, new GH_ObjectWrapper("not PCM"));
+            pcm.ExpireSolution(true);
+            Assert.Equal("Invalid PCM Data.", pcm.Error());
         }
     }
 }

@@ -44,7 +44,7 @@ namespace GhostBat.Components
 
             try
             {
-                var samples = CoreAudioInteropHelper.ExtractSamples(filePath, (int)startTime, (int)endTime);
+                var samples = CoreAudioInteropHelper.ExtractSamples(filePath, startTime, endTime);
                 DA.SetDataList(0, samples.LeftChannel);
                 DA.SetDataList(1, samples.RightChannel);
             }

@@ -18,7 +18,7 @@ namespace GhostBat.Components
       pManager.AddTextParameter("File Path", "F", "Path to the MP3 file", GH_ParamAccess.item);
       pManager.AddBooleanParameter("Normalize", "N", "Normalize sample values to range [-1, 1]", GH_ParamAccess.item, false);
       pManager.AddNumberParameter("Start Time", "ST", "Start time in seconds", GH_ParamAccess.item, 0.0);
-      pManager.AddNumberParameter("End Sample", "E", "End sample index", GH_ParamAccess.item, -1);
+      pManager.AddNumberParameter("End Time", "E", "End time in seconds (-1 = to the end of the file)", GH_ParamAccess.item, -1);
     }
 
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)

@@ -54,7 +54,7 @@ namespace GhostBat.Helpers
 
                 while ((bytesRead = pcmStream.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    for (int i = 0; i < bytesRead; i += pcmStream.WaveFormat.BlockAlign)
+                    for (int i = 0; i < bytesRead; i += sizeof(short))
                     {
                         float sample = BitConverter.ToInt16(buffer, i) / 32768.0f;
                         if (mp3File.NumChannels == 1)

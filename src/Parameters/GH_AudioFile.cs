@@ -110,11 +110,11 @@ namespace GhostBat.Parameters
 
 		private void SelectPCMFile(object sender, EventArgs e)
 		{
-			var filePath = OSHelper.SelectFile("Select PCM File", new[] { ".pcm" });
+			var filePath = OSHelper.SelectFile("Select PCM File", new[] { ".wav" });
 			if (!string.IsNullOrEmpty(filePath))
 			{
 				ClearData();
-				AddVolatileData(new GH_Path(0), 0, new GH_ObjectWrapper(new PCMRawData(0, 2, 44100, new List<double> { 16 }))); // Example placeholder
+				AddVolatileData(new GH_Path(0), 0, new GH_ObjectWrapper(PCMParserHelper.ParsePCMFromWav(filePath)));
 				ExpireSolution(true);
 			}
 		}
