@@ -88,13 +88,8 @@ namespace Rhino.Geometry
 
     public class NurbsSurface : GeometryBase
     {
-        public int PointCountU { get; private set; }
-        public int PointCountV { get; private set; }
-
         public static NurbsSurface CreateThroughPoints(IEnumerable<Point3d> points, int uCount, int vCount, int uDegree, int vDegree, bool uClosed, bool vClosed) =>
-            new NurbsSurface { Points = points.ToList(), PointCountU = uCount, PointCountV = vCount };
-
-        public override bool IsValid => PointCountU * PointCountV == Points.Count && Points.Count > 0;
+            new NurbsSurface { Points = points.ToList() };
     }
 
     public class Brep : GeometryBase
@@ -200,10 +195,6 @@ namespace Rhino.Geometry
         private readonly Mesh mesh;
 
         internal MeshVertexNormalList(Mesh mesh) => this.mesh = mesh;
-
-        public int Count => mesh.VertexNormals.Count;
-
-        public Vector3f this[int index] => mesh.VertexNormals[index];
 
         /// <summary>Each vertex's normal is the normalized sum of the normals of the faces around it.</summary>
         public bool ComputeNormals()
