@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using GhostBat.Components;
 using GhostBat.Helpers;
-using NAudio.Wave;
 using Xunit;
 using static GhostBat.Tests.Host;
 
@@ -41,14 +40,8 @@ namespace GhostBat.Tests
         }
 
         /// <summary>A 16-bit WAV at 44100 Hz of a 440 Hz sine at full scale.</summary>
-        static string WriteSineWav(double seconds)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "ghostbat-sine.wav");
-            using (var writer = new WaveFileWriter(path, new WaveFormat(44100, 16, 1)))
-                for (int i = 0; i < seconds * 44100; i++)
-                    writer.WriteSample((float)Sine(i));
-            return path;
-        }
+        static string WriteSineWav(double seconds) =>
+            WriteWav("ghostbat-sine.wav", 44100, 1, Enumerable.Range(0, (int)(seconds * 44100)).Select(i => (short)(short.MaxValue * Sine(i))).ToArray());
 
         static double Sine(int sample) => Math.Sin(2 * Math.PI * 440 * sample / 44100);
 
