@@ -100,6 +100,13 @@ namespace GhostBat.Tests
             var device = Device();
             new CoreAudioPlayer().PlaySegment(wav, 1, 0.2);
             Assert.InRange(PlayedWhenSettled(device), 1, 44100 * 4);
+
+            // Played again before the segment's time is up: the whole file plays, the old timer stops nothing.
+            device = Device();
+            var player = new CoreAudioPlayer();
+            player.PlaySegment(wav, 1, 0.2);
+            player.Play(wav);
+            Assert.InRange(PlayedWhenSettled(device), 44100 * 4 * 3, 44100 * 4 * 4);
         }
 
         [Fact]

@@ -7,6 +7,8 @@ public class CoreAudioPlayer : IDisposable
 {
     private WaveOutEvent _waveOut;
     private AudioFileReader _audioFileReader;
+    private System.Timers.Timer _stopTimer;
+    private readonly object _lock = new object();
 
     public void Play(string filePath)
     {
@@ -53,11 +55,12 @@ public class CoreAudioPlayer : IDisposable
 
             if (duration > 0)
             {
-                var stopTimer = new System.Timers.Timer(duration * 1000);
+                var stopTimer = _stopTimer = new System.Timers.Timer(duration * 1000);
                 stopTimer.Elapsed += (s, e) =>
                 {
-                    Stop();
-                    stopTimer.Dispose();
+                    lock (_lock)
+                        if (_stopTimer == stopTimer) // else a later Play, PlaySegment or Stop has already ended this segment
+                            Stop();
                 };
                 stopTimer.Start();
             }
@@ -72,17 +75,26 @@ public class CoreAudioPlayer : IDisposable
 
     public void Stop()
     {
-        if (_waveOut != null)
+        lock (_lock)
         {
-            _waveOut.Stop();
-            _waveOut.Dispose();
-            _waveOut = null;
-        }
+            if (_stopTimer != null)
+            {
+                _stopTimer.Dispose();
+                _stopTimer = null;
+            }
 
-        if (_audioFileReader != null)
-        {
-            _audioFileReader.Dispose();
-            _audioFileReader = null;
+            if (_waveOut != null)
+            {
+                _waveOut.Stop();
+                _waveOut.Dispose();
+                _waveOut = null;
+            }
+
+            if (_audioFileReader != null)
+            {
+                _audioFileReader.Dispose();
+                _audioFileReader = null;
+            }
         }
     }
 
