@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using GhostBat.Components;
 using GhostBat.Helpers;
+using NAudio.Wave;
 using Xunit;
 using static GhostBat.Tests.Host;
 
@@ -136,15 +137,28 @@ namespace GhostBat.Tests
         public void WavAndPcmParsersReadTheWavFile()
         {
             var path = WriteWav("ghostbat-stereo.wav", 22050, 2, 16384, -8192, 8192, -16384);
+            using (File.OpenRead(path)) // the file is open in another program too
+            {
+                var wav = WavParserHelper.ParseWavFile(path);
+                Assert.Equal((22050, 2, 16), (wav.SampleRate, wav.NumChannels, wav.BitDepth));
+                Assert.Equal(new[] { 0.5, 0.25 }, wav.LeftChannel);
+                Assert.Equal(new[] { -0.25, -0.5 }, wav.RightChannel);
 
-            var wav = WavParserHelper.ParseWavFile(path);
-            Assert.Equal((22050, 2, 16), (wav.SampleRate, wav.NumChannels, wav.BitDepth));
-            Assert.Equal(new[] { 0.5, 0.25 }, wav.LeftChannel);
-            Assert.Equal(new[] { -0.25, -0.5 }, wav.RightChannel);
+                var pcm = PCMParserHelper.ParsePCMFromWav(path);
+                Assert.Equal((22050, 2, 16), (pcm.SampleRate, pcm.NumChannels, pcm.BitDepth));
+                Assert.Equal(new[] { 0.5, -0.25, 0.25, -0.5 }, pcm.Samples);
+            }
 
-            var pcm = PCMParserHelper.ParsePCMFromWav(path);
-            Assert.Equal((22050, 2, 16), (pcm.SampleRate, pcm.NumChannels, pcm.BitDepth));
-            Assert.Equal(new[] { 0.5, -0.25, 0.25, -0.5 }, pcm.Samples);
+            foreach (var format in new[] { new WaveFormat(22050, 24, 2), WaveFormat.CreateIeeeFloatWaveFormat(22050, 2) })
+            {
+                using (var writer = new WaveFileWriter(path, format))
+                    writer.WriteSamples(new[] { 0.5f, -0.25f, 0.25f, -0.5f }, 0, 4);
+                var wav = WavParserHelper.ParseWavFile(path);
+                Assert.Equal(new[] { 0.5, 0.25 }, wav.LeftChannel.Select(s => Math.Round(s, 6)));
+                Assert.Equal(new[] { -0.25, -0.5 }, wav.RightChannel.Select(s => Math.Round(s, 6)));
+                var pcm = PCMParserHelper.ParsePCMFromWav(path);
+                Assert.Equal(new[] { 0.5, -0.25, 0.25, -0.5 }, pcm.Samples.Select(s => Math.Round(s, 6)));
+            }
         }
 
         [Fact]

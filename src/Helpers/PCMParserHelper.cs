@@ -8,7 +8,7 @@ public static class PCMParserHelper
 { 
 	public static PCMRawData ParsePCMFromWav(string filePath)
 	{
-		using (BinaryReader reader = new BinaryReader(File.Open(filePath, FileMode.Open)))
+		using (BinaryReader reader = new BinaryReader(File.OpenRead(filePath)))
 		{
 			// Read the WAV header and check the format
 			if (new string(reader.ReadChars(4)) != "RIFF")
@@ -57,7 +57,7 @@ public static class PCMParserHelper
 				for (int channel = 0; channel < numChannels; channel++)
 				{
 					int sampleIndex = i + channel * bytesPerSample;
-					double sample = ConvertSample(data, sampleIndex, bytesPerSample);
+					double sample = ConvertSample(data, sampleIndex, bytesPerSample, audioFormat);
 					pcmRaw.Samples.Add(sample);
 				}
 			}
@@ -67,7 +67,7 @@ public static class PCMParserHelper
 		}
 	}
 
-	private static double ConvertSample(byte[] data, int startIndex, int bytesPerSample)
+	private static double ConvertSample(byte[] data, int startIndex, int bytesPerSample, short audioFormat)
 	{
 		switch (bytesPerSample)
 		{
@@ -77,8 +77,10 @@ public static class PCMParserHelper
 				return BitConverter.ToInt16(data, startIndex) / 32768.0;
 			case 3: // 24-bit signed PCM
 				int value24 = BitConverter.ToInt32(new byte[] { data[startIndex], data[startIndex + 1], data[startIndex + 2], 0 }, 0);
-				return value24 / 8388608.0;
-			case 4: // 32-bit signed PCM
+				return ((value24 << 8) >> 8) / 8388608.0; // sign-extend the top byte
+			case 4: // 32-bit signed PCM, or IEEE float (format 3)
+				if (audioFormat == 3)
+					return BitConverter.ToSingle(data, startIndex);
 				return BitConverter.ToInt32(data, startIndex) / 2147483648.0;
 			default:
 				throw new Exception("Unsupported bit depth.");

@@ -8,7 +8,7 @@ namespace GhostBat.Helpers
     {
         public static WavParserHelper.WavFile ParseWavFile(string filePath)
         {
-            using (BinaryReader reader = new BinaryReader(File.Open(filePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(filePath)))
             {
                 // Check RIFF header
                 if (new string(reader.ReadChars(4)) != "RIFF")
@@ -23,7 +23,7 @@ namespace GhostBat.Helpers
                     throw new Exception("Invalid WAV file format.");
 
                 int subChunk1Size = reader.ReadInt32(); // Subchunk1 size
-                reader.ReadInt16(); // Audio format
+                short audioFormat = reader.ReadInt16(); // Audio format: 1 PCM, 3 IEEE float
                 int numChannels = reader.ReadInt16();
                 int sampleRate = reader.ReadInt32();
                 reader.ReadInt32(); // Byte rate
@@ -68,7 +68,7 @@ namespace GhostBat.Helpers
                     for (int channel = 0; channel < numChannels; channel++)
                     {
                         int sampleIndex = i + channel * bytesPerSample;
-                        double sample = ConvertSample(data, sampleIndex, bytesPerSample);
+                        double sample = ConvertSample(data, sampleIndex, bytesPerSample, audioFormat);
 
                         if (channel == 0)
                             wavFile.LeftChannel.Add(sample);
@@ -81,13 +81,19 @@ namespace GhostBat.Helpers
             }
         }
 
-        private static double ConvertSample(byte[] data, int start, int bytesPerSample)
+        private static double ConvertSample(byte[] data, int start, int bytesPerSample, short audioFormat)
         {
             if (bytesPerSample == 1)
                 return (data[start] - 128) / 128.0;
 
             if (bytesPerSample == 2)
                 return BitConverter.ToInt16(data, start) / 32768.0;
+
+            if (bytesPerSample == 3)
+                return ((data[start] << 8 | data[start + 1] << 16 | data[start + 2] << 24) >> 8) / 8388608.0;
+
+            if (bytesPerSample == 4 && audioFormat == 3)
+                return BitConverter.ToSingle(data, start);
 
             if (bytesPerSample == 4)
                 return BitConverter.ToInt32(data, start) / 2147483648.0;
