@@ -33,12 +33,12 @@ namespace GhostBat.Components
       string filePath = string.Empty;
       bool normalize = false;
       double startTime = 0.0;
-      double endSample = -1;
+      double endTime = -1;
 
       if (!DA.GetData(0, ref filePath)) return;
       if (!DA.GetData(1, ref normalize)) return;
       if (!DA.GetData(2, ref startTime)) return;
-      if (!DA.GetData(3, ref endSample)) return;
+      if (!DA.GetData(3, ref endTime)) return;
 
       if (!File.Exists(filePath))
       {
@@ -53,7 +53,7 @@ namespace GhostBat.Components
       try
       {
         // Call Core Audio to extract samples
-        var audioData = CoreAudioInteropHelper.ExtractSamples(filePath, startTime, endSample);
+        var audioData = CoreAudioInteropHelper.ExtractSamples(filePath, startTime, endTime);
 
         leftChannel = audioData.LeftChannel;
         if (audioData.RightChannel.Count > 0)
