@@ -24,8 +24,8 @@ public static class PCMParserHelper
 			short audioFormat = reader.ReadInt16();
 			int numChannels = reader.ReadInt16();
 			int sampleRate = reader.ReadInt32();
-			int byteRate = reader.ReadInt32();
-			short blockAlign = reader.ReadInt16();
+			reader.ReadInt32(); // Byte rate
+			reader.ReadInt16(); // Block align
 			int bitDepth = reader.ReadInt16(); // Bits per sample
 			reader.BaseStream.Position += subChunk1Size - 16; // Skip the rest of a longer fmt subchunk
 

@@ -6,7 +6,7 @@ namespace GhostBat.Helpers
 
     public static class WavParserHelper
     {
-        public static WavParserHelper.WavFile ParseWavFile(string filePath)
+        public static WavFile ParseWavFile(string filePath)
         {
             using (BinaryReader reader = new BinaryReader(File.OpenRead(filePath)))
             {
